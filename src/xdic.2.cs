@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace g
+{
+    class xdic<T> : Dictionary<string, T> where T : new()
+    {
+        public new T this[string key]
+        {
+            get
+            {
+                if (ContainsKey(key)) return base[key];
+
+                T o = new T();
+                return o;
+            }
+            set
+            {
+                base[key] = value;
+            }
+        }
+    }
+}

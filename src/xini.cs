@@ -1,0 +1,9 @@
+namespace g
+{
+    class xini
+    {
+        public xini()
+        {
+        }
+    }
+}
