@@ -42,9 +42,7 @@ namespace g
         public static void log(object obj)
         {
             if (!enabled) return;
-            string str = obj == null ? string.Empty :
-                obj is string ? obj as string : "[" + obj.GetType() + "] " + obj;
-            log(str);
+            log(xapi.get_object_text(obj));
         }
 
         public static void log(params object[] args)

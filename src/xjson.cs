@@ -221,7 +221,7 @@ namespace g
 
             if (c == '"') // string
             {
-                return decode_string(_read_string(reader, sbhelper));
+                return _read_string(reader, sbhelper);
             }
             else if (c == '{') // dictionary
             {
@@ -371,6 +371,7 @@ namespace g
             var list = new System.Collections.Generic.List<object>();
             while (true)
             {
+                if (reader.Peek() == ']') break;
                 object obj = _read_object(reader, sbhelper);
                 list.Add(obj);
                 if (reader.Peek() != ',')

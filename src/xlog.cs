@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+
+namespace g
+{
+    static class xlog
+    {
+        static object _write_locker = new object();
+
+        public static void write(xloglevel level, string format, params object[] args)
+        {
+            string text = args.Length > 0 ? string.Format(format, args) : format;
+            string line = string.Format("{0:HH:mm:ss.fff} {1,-5} {2}{3}", DateTime.Now, level, text, Environment.NewLine);
+            string path = Path.Combine(xapi.logs_path, DateTime.Now.ToString("yyyyMMdd") + ".log");
+            lock (_write_locker)
+            {
+                Directory.CreateDirectory(xapi.logs_path);
+                File.AppendAllText(path, line);
+            }
+        }
+    }
+}

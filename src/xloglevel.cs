@@ -1,0 +1,8 @@
+namespace g
+{
+    enum xloglevel
+    {
+        info,
+        error,
+    }
+}

@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace g
+{
+    public class xhttp_test
+    {
+        [Fact]
+        public void raw_request_reads_status_and_body()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = new Thread(() =>
+            {
+                using (TcpClient c = listener.AcceptTcpClient())
+                {
+                    NetworkStream ns = c.GetStream();
+                    while (xapi.read_line(ns).Length > 0) ;
+                    byte[] res = Encoding.ASCII.GetBytes("HTTP/1.1 201 Created\r\nContent-Length: 5\r\nX: y\r\n\r\nhello, and more");
+                    ns.Write(res, 0, res.Length);
+                }
+            });
+            server.Start();
+
+            using (var client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+            {
+                NetworkStream s = client.GetStream();
+                xhttp.write_request(s, "GET / HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+                string body;
+                Assert.Equal(201, xhttp.read_response(s, out body));
+                Assert.Equal("hello", body);
+            }
+            server.Join();
+            listener.Stop();
+        }
+
+        [Fact]
+        public void timed_request_reads_to_string_and_file()
+        {
+            var port_finder = new TcpListener(IPAddress.Loopback, 0);
+            port_finder.Start();
+            string prefix = "http://127.0.0.1:" + ((IPEndPoint)port_finder.LocalEndpoint).Port + "/";
+            port_finder.Stop();
+
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            var server = new Thread(() =>
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    HttpListenerContext ctx = listener.GetContext();
+                    if (ctx.Request.Url.AbsolutePath == "/slow") continue;
+                    byte[] body = Encoding.UTF8.GetBytes(ctx.Request.Url.AbsolutePath == "/file" ? new string('x', 10000) : "gone");
+                    ctx.Response.StatusCode = ctx.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
+                    ctx.Response.ContentLength64 = body.Length;
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                }
+            });
+            server.Start();
+
+            using (HttpWebResponse res = ((HttpWebRequest)WebRequest.Create(prefix + "text")).GetResponse(5))
+            {
+                Assert.Equal("gone", res.read_response());
+            }
+
+            string path = Path.GetTempFileName();
+            int last_now = 0, last_total = 0;
+            using (HttpWebResponse res = ((HttpWebRequest)WebRequest.Create(prefix + "file")).GetResponse(5))
+            {
+                Assert.True(res.read_response(path, (now, total) => { last_now = now; last_total = total; }));
+            }
+            Assert.Equal(new string('x', 10000), File.ReadAllText(path));
+            Assert.Equal(10000, last_now);
+            Assert.Equal(10000, last_total);
+            File.Delete(path);
+
+            using (HttpWebResponse res = ((HttpWebRequest)WebRequest.Create(prefix + "missing")).GetResponse(5))
+            {
+                Assert.Equal(HttpStatusCode.NotFound, res.StatusCode);
+                Assert.Equal("gone", res.read_response());
+            }
+
+            Assert.Null(((HttpWebRequest)WebRequest.Create(prefix + "slow")).GetResponse(1));
+            server.Join();
+            listener.Stop();
+        }
+    }
+}
