@@ -11,11 +11,11 @@ namespace g
         {
             string text = args.Length > 0 ? string.Format(format, args) : format;
             string line = string.Format("{0:HH:mm:ss.fff} {1,-5} {2}{3}", DateTime.Now, level, text, Environment.NewLine);
-            string path = Path.Combine(xapi.logs_path, DateTime.Now.ToString("yyyyMMdd") + ".log");
+            string logspath = xapi.logs_path;
             lock (_write_locker)
             {
-                Directory.CreateDirectory(xapi.logs_path);
-                File.AppendAllText(path, line);
+                Directory.CreateDirectory(logspath);
+                File.AppendAllText(Path.Combine(logspath, DateTime.Now.ToString("yyyyMMdd") + ".log"), line);
             }
         }
     }
