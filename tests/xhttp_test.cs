@@ -25,6 +25,7 @@ namespace g
                     ns.Write(res, 0, res.Length);
                 }
             });
+            server.IsBackground = true;
             server.Start();
 
             using (var client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
@@ -63,6 +64,7 @@ namespace g
                     ctx.Response.Close();
                 }
             });
+            server.IsBackground = true;
             server.Start();
 
             using (HttpWebResponse res = ((HttpWebRequest)WebRequest.Create(prefix + "text")).GetResponse(5))
