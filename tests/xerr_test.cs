@@ -44,7 +44,8 @@ namespace g
         public void save_exception_writes_message_once_and_stat_each_time()
         {
             Exception ex = thrown("saved " + Guid.NewGuid());
-            string msg_path = Path.Combine(xapi.logs_path, "1-" + xapi.md5(xerr.get_ex_json(ex)) + ".xerr");
+            string hash = xapi.md5(xerr.get_ex_json(ex));
+            string msg_path = Path.Combine(xapi.logs_path, "1-" + hash + ".xerr");
             string stat_path = Path.Combine(xapi.logs_path, string.Format("0-{0:yyyyMMdd}-{1}.xerr", DateTime.Now, xapi.app_proc_id));
             int stat_lines = File.Exists(stat_path) ? File.ReadAllLines(stat_path).Length : 0;
 
@@ -53,7 +54,7 @@ namespace g
             Assert.Equal(xerr.get_ex_json(ex), File.ReadAllText(msg_path));
             string[] lines = File.ReadAllLines(stat_path);
             Assert.Equal(stat_lines + 2, lines.Length);
-            Assert.StartsWith("E\t" + xapi.md5(xerr.get_ex_json(ex)) + "\t", lines[lines.Length - 1]);
+            Assert.StartsWith("E\t" + hash + "\t", lines[lines.Length - 1]);
 
             Exception ignored = thrown("ignored " + Guid.NewGuid());
             xerr.filter_delegate filter = e => e.Message.StartsWith("ignored");
