@@ -65,6 +65,10 @@ namespace g
             {
                 if (o == null)
                 {
+                    if (sb.Length > 0)
+                    {
+                        sb.Append(sep);
+                    }
                     sb.Append("<null>");
                 }
                 else if (o is Array)

@@ -22,7 +22,7 @@ namespace g
             if (args.Length % 2 != 0) throw new ArgumentOutOfRangeException();
             for (int i = 0; i < args.Length; i += 2)
             {
-                this[args[i].ToString()] = args[i + 1].ToString();
+                this[args[i].ToString()] = Convert.ToString(args[i + 1]);
             }
         }
 

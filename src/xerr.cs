@@ -94,8 +94,6 @@ namespace g
         public static void save_exception(Exception ex)
         {
             if (is_ignorable(ex)) return;
-            if (ex is SocketException && (ex as SocketException).SocketErrorCode == SocketError.ConnectionReset)
-                throw new Exception("WHY", ex);
             string logspath;
             if (xapi.app_run_type == app_run_type_enum.web)
             {

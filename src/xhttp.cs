@@ -41,7 +41,7 @@ namespace g
                 else
                 {
                     string[] hx = line.Split(':');
-                    if (hx[0] == "Content-Length")
+                    if (string.Equals(hx[0], "Content-Length", StringComparison.OrdinalIgnoreCase))
                     {
                         contentlength = int.Parse(hx[1].Trim());
                     }
@@ -55,6 +55,7 @@ namespace g
                 while (readlen < contentlength)
                 {
                     Int32 nByte = s.Read(bytesBody, 0, Math.Min(contentlength - readlen, bytesBody.Length));
+                    if (nByte == 0) throw new EndOfStreamException();
                     if (sbody != null) sbody.Write(bytesBody, 0, nByte);
                     readlen += nByte;
                 }

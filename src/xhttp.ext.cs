@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Threading;
 
 namespace g
 {
@@ -34,7 +35,7 @@ namespace g
 
             if (ret)
             {
-                while (!finish) ;
+                SpinWait.SpinUntil(() => finish);
                 return res;
             }
             else
@@ -55,7 +56,7 @@ namespace g
 
         public static bool read_response(this HttpWebResponse res, string path, xapi.progress_total_delegate progress = null)
         {
-            using (FileStream fs = File.OpenWrite(path))
+            using (FileStream fs = File.Create(path))
             {
                 return read_response(res, fs, progress);
             }
@@ -69,9 +70,9 @@ namespace g
                 int bytes_total = (int)res.ContentLength;
 
                 byte[] buf = new byte[4096];
-                while (bytes_now < bytes_total)
+                while (bytes_total < 0 || bytes_now < bytes_total)
                 {
-                    int n = rs.Read(buf, 0, Math.Min(4096, bytes_total - bytes_now));
+                    int n = rs.Read(buf, 0, bytes_total < 0 ? 4096 : Math.Min(4096, bytes_total - bytes_now));
                     if (n == 0)
                     {
                         break;
@@ -83,7 +84,7 @@ namespace g
                         progress.Invoke(bytes_now, bytes_total);
                     }
                 }
-                return bytes_now == bytes_total;
+                return bytes_total < 0 || bytes_now == bytes_total;
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.Text;
 using System.IO;
+using System.Globalization;
 
 namespace g
 {
@@ -35,7 +36,7 @@ namespace g
             }
             else if (obj is ValueType)
             {
-                sb.Append(obj);
+                sb.Append(Convert.ToString(obj, CultureInfo.InvariantCulture));
             }
             else if (obj == null || obj is System.DBNull)
             {
@@ -215,8 +216,14 @@ namespace g
             return sbhelper.ToString();
         }
 
+        static void _skip_space(StringReader reader)
+        {
+            while (char.IsWhiteSpace((char)reader.Peek())) reader.Read();
+        }
+
         static object _read_object(StringReader reader, StringBuilder sbhelper)
         {
+            _skip_space(reader);
             int c = reader.Peek();
 
             if (c == '"') // string
@@ -247,7 +254,7 @@ namespace g
             {
                 string s = _reader_token(reader, sbhelper);
                 decimal d;
-                if (decimal.TryParse(s, out d)) return d;
+                if (decimal.TryParse(s, NumberStyles.Number, CultureInfo.InvariantCulture, out d)) return d;
             }
 
             throw new ArgumentException();
@@ -337,6 +344,7 @@ namespace g
 
         static void _read_dic(xdic dic, StringReader reader, StringBuilder sbhelper)
         {
+            _skip_space(reader);
             reader.Read();//read '{'
             while (true)
             {
@@ -344,6 +352,7 @@ namespace g
                 {
                     break;
                 }
+                _skip_space(reader);
                 if (reader.Peek() != ',')
                 {
                     break;
@@ -355,9 +364,11 @@ namespace g
 
         static bool _reader_dic_item(xdic dic, StringReader reader, StringBuilder sbhelper)
         {
+            _skip_space(reader);
             if (reader.Peek() == '}') return false;
 
             string key = _read_string(reader, sbhelper);
+            _skip_space(reader);
             if (reader.Read() != ':') throw new ArgumentException();
 
             object obj = _read_object(reader, sbhelper);
@@ -367,13 +378,16 @@ namespace g
 
         static object[] _read_list(StringReader reader, StringBuilder sbhelper)
         {
+            _skip_space(reader);
             reader.Read();//read '['
             var list = new System.Collections.Generic.List<object>();
             while (true)
             {
+                _skip_space(reader);
                 if (reader.Peek() == ']') break;
                 object obj = _read_object(reader, sbhelper);
                 list.Add(obj);
+                _skip_space(reader);
                 if (reader.Peek() != ',')
                 {
                     break;
@@ -410,7 +424,7 @@ namespace g
                     v = dic[key];
                 }
 
-                sb.Append('"').Append(k).Append("\":");
+                sb.Append('"').Append(encode_string(k.ToString())).Append("\":");
                 to_string(sb, v);//将当前的Value显示出来
             }
             sb.Append('}');

@@ -20,7 +20,7 @@ namespace g
             xdebug.log_format("{0}-{1}", "c", 4);
 
             string prefix = string.Format(" {0,4:d} ", Thread.CurrentThread.ManagedThreadId);
-            Assert.Equal(new[] { "a 1<null> 2", "b,3", "[System.Version] 1.2", "c-4" },
+            Assert.Equal(new[] { "a 1 <null> 2", "b,3", "[System.Version] 1.2", "c-4" },
                 lines.ConvertAll(l => l.Substring(l.IndexOf(prefix) + prefix.Length)));
             Assert.Matches(@"^\d\d:\d\d:\d\d\.\d\d\d ", lines[0]);
         }

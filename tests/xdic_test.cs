@@ -35,6 +35,9 @@ namespace g
             strings["key"] = null;
             Assert.Equal("", strings["Key"]);
             Assert.Equal("", new xdicstring(false, "Key", 5)["KEY"]);
+            var nulls = new xdicstring("k", null);
+            Assert.True(nulls.ContainsKey("k"));
+            Assert.Equal("", nulls["k"]);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using Xunit;
 
 namespace g
@@ -56,6 +57,11 @@ namespace g
             Assert.Equal(stat_lines + 2, lines.Length);
             Assert.StartsWith("E\t" + hash + "\t", lines[lines.Length - 1]);
 
+            Exception reset = new SocketException((int)SocketError.ConnectionReset);
+            xerr.save_exception(reset);
+            Assert.True(File.Exists(Path.Combine(xapi.logs_path, "1-" + xapi.md5(xerr.get_ex_json(reset)) + ".xerr")));
+            Assert.Equal(stat_lines + 3, File.ReadAllLines(stat_path).Length);
+
             Exception ignored = thrown("ignored " + Guid.NewGuid());
             xerr.filter_delegate filter = e => e.Message.StartsWith("ignored");
             xerr.catch_filter += filter;
@@ -68,7 +74,7 @@ namespace g
                 xerr.catch_filter -= filter;
             }
             Assert.False(File.Exists(Path.Combine(xapi.logs_path, "1-" + xapi.md5(xerr.get_ex_json(ignored)) + ".xerr")));
-            Assert.Equal(stat_lines + 2, File.ReadAllLines(stat_path).Length);
+            Assert.Equal(stat_lines + 3, File.ReadAllLines(stat_path).Length);
         }
     }
 }

@@ -29,6 +29,10 @@ namespace g
             Assert.Empty(xjson.to_list("[]"));
             Assert.Empty(xjson.to_dic("{}"));
 
+            xdic pretty = xjson.to_dic("\n{\n  \"a\" : [ 1 , \"x\" ],\r\n\t\"b\" : { }\n}\n");
+            Assert.Equal(new object[] { 1m, "x" }, pretty["a"]);
+            Assert.Empty((xdic)pretty["b"]);
+
             List<xdic> records = xjson.to_jsonlist("[{\"id\":1},{\"id\":2}]");
             Assert.Equal(2, records[1].GetInt32("ID"));
         }
