@@ -55,11 +55,11 @@ namespace g
             if (!enabled) return;
 
             var sb = new StringBuilder();
-            xxx(sb, sep, args);
+            append_args(sb, sep, args);
             log(sb.ToString());
         }
 
-        static void xxx(StringBuilder sb, char sep, params object[] args)
+        static void append_args(StringBuilder sb, char sep, params object[] args)
         {
             foreach (var o in args)
             {
@@ -76,7 +76,7 @@ namespace g
                     System.Collections.IEnumerable e = o as System.Collections.IEnumerable;
                     foreach (var eo in e)
                     {
-                        xxx(sb, sep, eo);
+                        append_args(sb, sep, eo);
                     }
                 }
                 else

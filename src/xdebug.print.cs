@@ -7,29 +7,29 @@ namespace g
     static partial class xdebug
     {
 
-        static StringBuilder _f_text = null;
-        static Process _f_proc = null;
-        static IntPtr _f_edit = IntPtr.Zero;
+        static StringBuilder _notepad_text = null;
+        static Process _notepad = null;
+        static IntPtr _notepad_edit = IntPtr.Zero;
 
         [Conditional("XDEBUG")]
         public static void print(string text)
         {
-            p(text);
+            print_text(text);
         }
 
         [Conditional("XDEBUG")]
         public static void print(string format, params object[] args)
         {
-            p(string.Format(format, args));
+            print_text(string.Format(format, args));
         }
 
         [Conditional("XDEBUG")]
         public static void print(object obj)
         {
-            p(xapi.get_object_text(obj));
+            print_text(xapi.get_object_text(obj));
         }
 
-        static void p(string text)
+        static void print_text(string text)
         {
             var str = string.Format("X {0} {1}", DateTime.Now.ToString("HH:mm:ss.fff"), text);
             if (Debugger.IsAttached)
@@ -44,19 +44,19 @@ namespace g
                 }
                 else if (xapi.app_run_type == app_run_type_enum.form)
                 {
-                    if (_f_text == null)
+                    if (_notepad_text == null)
                     {
-                        _f_text = new StringBuilder();
+                        _notepad_text = new StringBuilder();
                     }
-                    if (_f_proc == null || _f_proc.HasExited)
+                    if (_notepad == null || _notepad.HasExited)
                     {
-                        _f_text.Clear();
-                        _f_proc = Process.Start("notepad.exe");
-                        while (_f_proc.MainWindowHandle == IntPtr.Zero) _f_proc.Refresh();
-                        _f_edit = xwin32.FindWindow(_f_proc.MainWindowHandle, IntPtr.Zero, "EDIT", null);
+                        _notepad_text.Clear();
+                        _notepad = Process.Start("notepad.exe");
+                        while (_notepad.MainWindowHandle == IntPtr.Zero) _notepad.Refresh();
+                        _notepad_edit = xwin32.FindWindow(_notepad.MainWindowHandle, IntPtr.Zero, "EDIT", null);
                     }
-                    _f_text.AppendLine(text);
-                    xwin32.SetWindowText(_f_edit, _f_text.ToString());
+                    _notepad_text.AppendLine(text);
+                    xwin32.SetWindowText(_notepad_edit, _notepad_text.ToString());
                 }
                 else throw new InvalidOperationException();
             }

@@ -90,38 +90,38 @@ namespace g
             }
         }
 
-        public static string to_sql(object obj1, string as_option, string as_table, string as_includecolumn, string as_dropcolumn, string as_jw)
+        public static string to_sql(object obj, string as_option, string as_table, string as_includecolumn, string as_dropcolumn, string as_jw)
         {
             string ls_sql = String.Empty;
             string ls_columns = String.Empty;   //插入的字段列表
             string ls_values = String.Empty;    //values包括的值列表?
-            xdic[] obj = null;
+            xdic[] dics = null;
 
             if (as_table == String.Empty)
             {
                 return String.Empty;
             }
 
-            if (obj1 is xdic[])  /******如果是xdic数组******/
+            if (obj is xdic[])  /******如果是xdic数组******/
             {
-                obj = obj1 as xdic[];
+                dics = obj as xdic[];
             }
-            else if (obj1 is System.Collections.Generic.List<xdic>)
+            else if (obj is System.Collections.Generic.List<xdic>)
             {
-                obj = (obj1 as System.Collections.Generic.List<xdic>).ToArray();
+                dics = (obj as System.Collections.Generic.List<xdic>).ToArray();
             }
-            else if (obj1 is xdic)     /******如果是xdic******/
+            else if (obj is xdic)     /******如果是xdic******/
             {
-                obj = new xdic[1];
-                obj[0] = obj1 as xdic;
+                dics = new xdic[1];
+                dics[0] = obj as xdic;
             }
-            else if (obj1 is object[])
+            else if (obj is object[])
             {
-                object[] objs = obj1 as object[];
-                obj = new xdic[objs.Length];
+                object[] objs = obj as object[];
+                dics = new xdic[objs.Length];
                 for (int i = 0; i < objs.Length; i++)
                 {
-                    obj[i] = objs[i] as xdic;
+                    dics[i] = objs[i] as xdic;
                 }
             }
 
@@ -136,7 +136,7 @@ namespace g
             if (as_jw == String.Empty)
                 as_jw = ";";
 
-            foreach (xdic x in obj)
+            foreach (xdic x in dics)
             {
                 ls_columns = String.Empty;
                 ls_values = String.Empty;
@@ -240,19 +240,19 @@ namespace g
             }
             else if (c == 't')  // true
             {
-                if (_reader_token(reader, sbhelper) == "true") return true;
+                if (_read_token(reader, sbhelper) == "true") return true;
             }
             else if (c == 'f') // false
             {
-                if (_reader_token(reader, sbhelper) == "false") return false;
+                if (_read_token(reader, sbhelper) == "false") return false;
             }
             else if (c == 'n') // null
             {
-                if (_reader_token(reader, sbhelper) == "null") return null;
+                if (_read_token(reader, sbhelper) == "null") return null;
             }
             else if (c != -1)  // number
             {
-                string s = _reader_token(reader, sbhelper);
+                string s = _read_token(reader, sbhelper);
                 decimal d;
                 if (decimal.TryParse(s, NumberStyles.Number, CultureInfo.InvariantCulture, out d)) return d;
             }
@@ -313,7 +313,7 @@ namespace g
             return sbhelper.ToString();
         }
 
-        static string _reader_token(StringReader reader, StringBuilder sbhelper)
+        static string _read_token(StringReader reader, StringBuilder sbhelper)
         {
             sbhelper.Clear();
 
@@ -348,7 +348,7 @@ namespace g
             reader.Read();//read '{'
             while (true)
             {
-                if (!_reader_dic_item(dic, reader, sbhelper))
+                if (!_read_dic_item(dic, reader, sbhelper))
                 {
                     break;
                 }
@@ -362,7 +362,7 @@ namespace g
             if (reader.Read() != '}') throw new ArgumentException();
         }
 
-        static bool _reader_dic_item(xdic dic, StringReader reader, StringBuilder sbhelper)
+        static bool _read_dic_item(xdic dic, StringReader reader, StringBuilder sbhelper)
         {
             _skip_space(reader);
             if (reader.Peek() == '}') return false;
@@ -414,9 +414,9 @@ namespace g
                 object v = null;
                 if (key is System.Collections.DictionaryEntry)
                 {
-                    System.Collections.DictionaryEntry xde = (System.Collections.DictionaryEntry)key;
-                    k = xde.Key;
-                    v = xde.Value;
+                    System.Collections.DictionaryEntry entry = (System.Collections.DictionaryEntry)key;
+                    k = entry.Key;
+                    v = entry.Value;
                 }
                 else
                 {
