@@ -20,7 +20,7 @@ namespace g
         /// </summary>
         public static void go()
         {
-            go((string)null);
+            go(null);
         }
 
         public static void go(string text)
@@ -56,12 +56,12 @@ namespace g
             }
             else if (text != null)
             {
-                xlog.write(_go_level, "-- {0,-8}{1,6} {2}", gi.title, (DateTime.Now.Ticks - gi.ticks) / 10000, text);
+                xlog.write(_go_level, "-- {0,-8}{1,6} {2}", gi.title, (DateTime.Now.Ticks - gi.ticks) / TimeSpan.TicksPerMillisecond, text);
                 gi.ticks = DateTime.Now.Ticks;
             }
             else
             {
-                xlog.write(_go_level, "<< {0,-8}{1,6}", gi.title, (DateTime.Now.Ticks - gi.ticks) / 10000);
+                xlog.write(_go_level, "<< {0,-8}{1,6}", gi.title, (DateTime.Now.Ticks - gi.ticks) / TimeSpan.TicksPerMillisecond);
                 _go_infos.Pop();
             }
         }

@@ -73,8 +73,7 @@ namespace g
                 }
                 else if (o is Array)
                 {
-                    System.Collections.IEnumerable e = o as System.Collections.IEnumerable;
-                    foreach (var eo in e)
+                    foreach (var eo in (Array)o)
                     {
                         append_args(sb, sep, eo);
                     }

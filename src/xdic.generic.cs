@@ -10,8 +10,7 @@ namespace g
             {
                 if (ContainsKey(key)) return base[key];
 
-                T o = new T();
-                return o;
+                return new T();
             }
             set
             {

@@ -72,7 +72,7 @@ namespace g
                 byte[] buf = new byte[4096];
                 while (bytes_total < 0 || bytes_now < bytes_total)
                 {
-                    int n = rs.Read(buf, 0, bytes_total < 0 ? 4096 : Math.Min(4096, bytes_total - bytes_now));
+                    int n = rs.Read(buf, 0, bytes_total < 0 ? buf.Length : Math.Min(buf.Length, bytes_total - bytes_now));
                     if (n == 0)
                     {
                         break;
